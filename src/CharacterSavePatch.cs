@@ -1,0 +1,25 @@
+/*
+ * After PrepareSave runs, visual data that is still of the exact vanilla type is replaced with a
+ * modded copy. The copy is made from the live character's visual data, which is looked up through
+ * CharacterManager by the save's UID.
+ */
+using HarmonyLib;
+
+namespace Outerward
+{
+    [HarmonyPatch(typeof(CharacterSave))]
+    public static class CharacterSavePatch
+    {
+        [HarmonyPatch(nameof(CharacterSave.PrepareSave))]
+        [HarmonyPostfix]
+        public static void PrepareSave(CharacterSave __instance)
+        {
+            // if for some reason the character visual data isnt using the moddified one, useful for disabling the mod too
+            if (__instance.PSave.VisualData.GetType() == typeof(CharacterVisualData))
+            {
+                var character = CharacterManager.Instance.GetCharacter(__instance.PSave.UID);
+                __instance.PSave.VisualData = new ModdedCharacterVisualData(character.VisualData);
+            }
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using HarmonyLib;
+
+namespace Outerward
+{
+    // This gives us an easy extension method for retrieving the number of total races loaded.
+    public static class CharacterVisualPresetsExtensions
+    {
+        public static int GetTotalRaces(this CharacterVisualsPresets __instance)
+        {
+            // The presets instance is unused; the count is RacesByIndex's size.
+            return ModdedCharacterVisualData.RacesByIndex.Count;
+        }
+    }
+}
