@@ -9,10 +9,13 @@ using HarmonyLib;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 namespace Outerward
 {
+    /// <summary>
+    /// Helpers that keep the hair selections within the lists of the race now picked in the skin
+    /// selector.
+    /// </summary>
     public static class CharacterCreationPanelExtensions
     {
         /// <summary>
@@ -24,6 +27,8 @@ namespace Outerward
         /// </summary>
         public static void RefreshHairIndex(this CharacterCreationPanel __instance)
         {
+            // The skin selector holds race ids, because StartInit fills its content with the
+            // modRaces keys.
             string newRace = __instance.m_skinSelector.m_stringSelector.Value;
             RaceData race = ModdedCharacterVisualData.GetRace(newRace);
 
@@ -77,9 +82,12 @@ namespace Outerward
         [HarmonyPrefix]
         public static bool RefreshCharPreview(CharacterCreationPanel __instance)
         {
+            // The request flag is cleared first, so this rebuild counts as the pending preview
+            // refresh.
             __instance.m_refreshPreviewWanted = false;
             __instance.m_characterVisuals.ResetDataCharacterCreation();
 
+            // This is where the magic happens
             string newRace = __instance.m_skinSelector.m_stringSelector.Value;
 
             __instance.m_characterVisuals.LoadCharacterCreationHead(newRace, (int)__instance.m_gender, __instance.m_headVariationIndex);
@@ -87,6 +95,8 @@ namespace Outerward
 
             bool isMale = __instance.m_gender == Character.Gender.Male;
 
+            // Only toggle when the state differs from the wanted one, so unchanged gear bodies are
+            // not re-enabled.
             if (__instance.m_gearBodyMale.gameObject.activeSelf != isMale)
                 __instance.m_gearBodyMale.gameObject.SetActive(isMale);
 
@@ -132,11 +142,15 @@ namespace Outerward
             // have a name.
             int racesCount = CharacterManager.CharacterVisualsPresets.GetTotalRaces();
 
-            // add races count and a custom name for it
+            // add races count and a custom name for it. Use our new race data.
             __instance.m_skinSelector.m_stringSelector.m_content = ModdedCharacterVisualData.modRaces.Keys.ToArray();
             __instance.m_skinSelector.MaxLimit = racesCount;
         }
 
+        /// <summary>
+        /// Runs after the original handler, so the stored index is re-clamped to the current race's
+        /// list.
+        /// </summary>
         [HarmonyPatch(nameof(CharacterCreationPanel.OnHairStyleChanged))]
         [HarmonyPostfix]
         public static void OnHairStyleChanged(CharacterCreationPanel __instance, int _index)
@@ -160,18 +174,25 @@ namespace Outerward
         [HarmonyPostfix]
         public static void OnCharChanged(CharacterCreationPanel __instance, int _index)
         {
+            // when we switch models or skin type, reset hair index.
             __instance.RefreshHairIndex();
             __instance.RefreshHairColorIndex();
         }
 
+        /// <summary>
+        /// Replaces OnConfirmSave so the new save stores ModdedCharacterVisualData with the
+        /// selected race id.
+        /// </summary>
         [HarmonyPatch(nameof(CharacterCreationPanel.OnConfirmSave))]
         [HarmonyPrefix]
         public static bool OnConfirmSave(CharacterCreationPanel __instance)
         {
+            // Since we overwrite default skins, we won't need to use OnSkinChanged as well.
             __instance.m_creationConfirmed = true;
             CharacterSave characterSave = SaveManager.Instance.CreateNewCharacterSave();
             characterSave.PSave.Name = __instance.m_charName;
 
+            // Use modded version to track raceGUID
             var visualData = new ModdedCharacterVisualData();
             visualData.Gender = __instance.m_gender;
             visualData.RaceGUID = __instance.m_skinSelector.m_stringSelector.Value;
@@ -180,6 +201,8 @@ namespace Outerward
             visualData.HairColorIndex = __instance.m_hairColorIndex;
             visualData.HairStyleIndex = __instance.m_hairStyleIndex;
 
+            // VisualData must be assigned before the legacy loop, because that loop may overwrite
+            // SkinIndex on it.
             characterSave.PSave.VisualData = visualData;
             characterSave.PSave.Food = 800f;
             characterSave.PSave.Drink = 800f;
@@ -191,7 +214,8 @@ namespace Outerward
                 {
                     list.Add(LegacyChestData.InheritLegacy(__instance.m_legacy.LegacyChestSave.LegacyChestList[i]));
                     // This runs after SkinIndex was copied from the panel, so an inherited chest
-                    // storing item 4000220 overrides the chosen skin index with -999.
+                    // storing item 4000220 overrides the chosen skin index with -999 (force default
+                    // skin). SkinIndex -999 is also the lowest value GetNormalized keeps.
                     if (list[list.Count - 1].StoredItemID == 4000220)
                         characterSave.PSave.VisualData.SkinIndex = -999; 
                 }
@@ -199,6 +223,7 @@ namespace Outerward
                 // An empty inherited list is stored as null rather than as an empty list.
                 characterSave.PSave.PendingLegacyData = (list.Count > 0 ? list : null);
             }
+            // Hand the finished save to the panel's listeners, as the skipped original would.
             __instance.onSaveSelected.Invoke(characterSave);
             return false;
         }

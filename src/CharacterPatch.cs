@@ -4,7 +4,6 @@
  * that the visual-data copy it constructs is built with the modded class.
  */
 using BepInEx;
-using Guirao.UltimateTextDamage;
 using HarmonyLib;
 using System;
 using System.Collections.Generic;
@@ -14,6 +13,10 @@ using static Outerward.OuterwardPlugin;
 
 namespace Outerward
 {
+    /// <summary>
+    /// Character patches that make sure a loaded character carries ModdedCharacterVisualData, so
+    /// its race id travels with it.
+    /// </summary>
     [HarmonyPatch(typeof(Character))]
     public static class CharacterPatch
     {
@@ -33,6 +36,9 @@ namespace Outerward
                 _save.VisualData = new ModdedCharacterVisualData(_save.VisualData);
         }
 
+        /// <summary>
+        /// The loop edits the CodeInstruction objects in place and returns the same sequence.
+        /// </summary>
         [HarmonyPatch(nameof(Character.LoadCharSave))]
         [HarmonyTranspiler]
         public static System.Collections.Generic.IEnumerable<CodeInstruction> LoadCharSave_Transpiler(System.Collections.Generic.IEnumerable<CodeInstruction> instructions)

@@ -12,14 +12,17 @@ namespace Outerward
     public static class CharacterSaveDataPatch
     {
         [HarmonyPatch(MethodType.Constructor, new Type[] { typeof(Character) })]
+        [HarmonyPostfix]
         public static void Constructor(CharacterSaveData __instance, Character _char)
         {
+            // We want specifically modded visual data if we have it, so we can preserve the RaceGUID.
             ModdedCharacterVisualData savevisual;
             if (_char.VisualData.GetType() == typeof(ModdedCharacterVisualData))
                 savevisual = new ModdedCharacterVisualData(_char.VisualData as ModdedCharacterVisualData);
             else
                 savevisual = ModdedCharacterVisualData.FromVanillaData(_char.VisualData);
 
+            // This overwrites whatever the original constructor put in VisualData.
             __instance.VisualData = savevisual;
         }
     }

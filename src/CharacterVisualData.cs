@@ -10,6 +10,7 @@ using UnityEngine;
 
 namespace Outerward
 {
+    // Represents a modified character visual preset
     public struct RaceInfo
     {
         public int hairStyle;
@@ -21,6 +22,7 @@ namespace Outerward
 
         public override string ToString()
         {
+            // Since this will never be constructed for vanilla races, we can mutate these values.
             // Fields are written as integers, each followed by a semicolon, in the order gender,
             // hair style, hair colour, skin, face, race. For example, gender 0, style 3, colour 2,
             // skin -1, face 1 and race 5 give "0;3;2;-1;1;5;".
@@ -34,17 +36,24 @@ namespace Outerward
             return result;
         }
     }
+    // I wish I could do this normally..
     public static class CharacterVisualDataExtensions
     {
+        /// <summary>
+        /// True only for SkinIndex exactly -1; vanilla indexes and -999 count as not modded.
+        /// </summary>
         public static bool isModded(this CharacterVisualData __instance)
         {
+            // default is -1 for my mod.
             return (__instance.SkinIndex == -1);
         }
 
+        // Just get the values we need with normalized values
         public static RaceInfo GetNormalized(this CharacterVisualData __instance)
         {
-            // Clamping keeps each index in a fixed range. A style of 20 becomes 14 and a face of 3
-            // becomes 1, while a skin index of -1 passes through unchanged.
+            // Clamping keeps each index in a fixed range: style 0–14, colour 0–10, skin -999–2,
+            // face 0–1. A style of 20 becomes 14 and a face of 3 becomes 1, while a skin index of
+            // -1 passes through unchanged. raceGUID is not set here and stays 0.
             RaceInfo info = new()
             {
                 hairStyle = Mathf.Clamp(__instance.HairStyleIndex, 0, 14),
@@ -70,6 +79,7 @@ namespace Outerward
                 return true;
 
             RaceInfo normalized = __instance.GetNormalized();
+            // The network string is the RaceInfo text passed through Encryptor.EncodeString.
             __result = Encryptor.EncodeString(normalized.ToString());
 
             return false;

@@ -6,6 +6,7 @@ using UnityEngine;
 
 namespace Outerward
 {
+    // This gives us an easy extension method for retrieving the number of total races loaded.
     public static class CharacterVisualPresetsExtensions
     {
         public static int GetTotalRaces(this CharacterVisualsPresets __instance)

@@ -11,7 +11,7 @@ using UnityEngine;
 
 namespace Outerward
 {
-    public static class CharacterVisualsExtensions
+    public static partial class CharacterVisualsExtensions
     {
         /// <summary>
         /// Returns true when any shared material on the renderer checked for the slot has "_skin"
@@ -45,6 +45,10 @@ namespace Outerward
             return flag;
         }
 
+        /// <summary>
+        /// This works on a copy, so the shared source material is untouched. The copy gets a fully
+        /// transparent colour, which hides the skin it replaces.
+        /// </summary>
         internal static Material MakeTransparent(Material matSource)
         {
             Material material = new Material(matSource);
@@ -63,6 +67,8 @@ namespace Outerward
 
         public static void LoadCharacterCreationHair(this CharacterVisuals __instance, string raceId, int _gender, int _hairStyleIndex, int _hairColorIndex)
         {
+            // The cache key holds gender, race id and style but no colour. For example, gender 1
+            // and style 3 give "previewVisualHair_1_<raceId>_3".
             // The key leaves out the colour index, so one cached hair object serves every colour,
             // and the colour is reapplied on each cached hit.
             string hairId = string.Format("previewVisualHair_{0}_{1}_{2}", _gender, raceId, _hairStyleIndex);
@@ -95,7 +101,8 @@ namespace Outerward
             {
                 // On first use of this key, the race's hair prefab is instantiated, stored as the
                 // default hair visuals, coloured, finalised and cached, so later calls with the
-                // same key take the branch above.
+                // same key take the branch above. The VisualPresets getter patch only fills
+                // m_visualsPresets and m_skinMat while UseDefaultVisuals is true.
                 __instance.UseDefaultVisuals = true;
                 Transform transform = __instance.InstantiateVisuals(race.GetPart(RaceData.BodyPart.Hair, _gender, _hairStyleIndex).transform, null);
 

@@ -15,7 +15,7 @@ using UnityEngine;
 namespace Outerward
 {
     [HarmonyPatch(typeof(CharacterVisuals))]
-    public static class CharacterVisualsPatches
+    public static partial class CharacterVisualsPatches
     {
         /// <summary>
         /// Replaces the getter entirely. Presets and the skin material are resolved only while
@@ -67,6 +67,7 @@ namespace Outerward
             {
                 RaceData race = ModdedCharacterVisualData.GetRace(modData.RaceGUID);
 
+                // This shouldn't be needed...
                 // invalid race (dont want to fuck anything up)
                 bool isValidRace = (race == null);
                 // The flag is true when no race was found, and the return value reuses it. A
@@ -128,6 +129,9 @@ namespace Outerward
                     if (race.UseRaceMaterial)
                         __instance.ApplySkinMaterial(__instance.DefaultBodyVisuals.Renderer);
                     __instance.FinalizeSkinnedRenderer(__instance.DefaultBodyVisuals.Renderer);
+                    // Index 1 of EditorDefaultVisuals is only set outside play mode.
+                    if (!Application.isPlaying)
+                        __instance.EditorDefaultVisuals[1] = __instance.m_defaultBodyVisuals;
                     return false;
                 }
             }
@@ -166,53 +170,6 @@ namespace Outerward
                     __instance.FinalizeSkinnedRenderer(__instance.DefaultFootVisuals.Renderer);
                     return false;
                 }
-            }
-
-            return true;
-        }
-
-        /// <summary>
-        /// Replaces each material whose name contains "_skin" with a copy of the race's gendered
-        /// skin material. When the race data is missing, the original runs instead.
-        /// </summary>
-        [HarmonyPatch(nameof(CharacterVisuals.ApplySkinMaterial))]
-        [HarmonyPrefix]
-        public static bool ApplySkinMaterial(CharacterVisuals __instance, SkinnedMeshRenderer _renderer)
-        {
-            ModdedCharacterVisualData modData = __instance.VisualData as ModdedCharacterVisualData;
-            if (modData != null)
-            {
-                RaceData race = ModdedCharacterVisualData.GetRace(modData.RaceGUID);
-                // if still null some shit happened i dont want to loose time to fix
-                if (race == null)
-                    return true;
-
-                Material[] array = _renderer.sharedMaterials;
-                Material m = race.GetRaceMaterial(modData.Gender);
-                if (m != null)
-                {
-                    // Working on a copy keeps the renaming below from altering the race's shared
-                    // material.
-                    m = new Material(m);
-                }
-
-                for (int i = 0; i < array.Length; i++)
-                {
-                    // if it has the skin part it should be the right mesh renderer
-                    if (array[i].name.Contains("_skin"))
-                    {
-                        // The copy takes the slot's old name, so it still contains "_skin" and is
-                        // found again by HasSkinMaterial and by later calls. All matching slots
-                        // share the one copy, which ends up named after the last match.
-                        m.name = array[i].name;
-                        array[i] = m;
-                    }
-                }
-                // Renderer.sharedMaterials hands back a copy of the array, so the edited array
-                // must be assigned back for the swap to take effect.
-                _renderer.sharedMaterials = array;
-
-                return false;
             }
 
             return true;
@@ -315,7 +272,8 @@ namespace Outerward
         [HarmonyPrefix]
         public static void InitDefaultVisuals(CharacterVisuals __instance)
         {
-            // if using default (important to not use custom model) or the character visual is still vanilla
+            // if using default (important to not use custom model) or the character visual is still vanilla.
+            // Required to do this so the character is adequately marked as a different race.
             if (__instance.UseDefaultVisuals)
                 __instance.m_character.VisualData = new ModdedCharacterVisualData(__instance.m_character.VisualData);
             else if (__instance.m_character.VisualData.GetType() == typeof(ModdedCharacterVisualData))
