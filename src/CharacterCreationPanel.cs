@@ -33,9 +33,14 @@ namespace Outerward
             RaceData race = ModdedCharacterVisualData.GetRace(newRace);
 
             // get the correct list depending on the race
+            // When the race gives no hair list for this gender, the vanilla preset hairs set the
+            // limit.
             var targetList = race.GetParts(RaceData.BodyPart.Hair, __instance.m_gender) ?? CharacterManager.m_characterVisualsPresets.Hairs.ToList();
 
             // refresh hair index depending on race
+            // Clamp to the last entry when the old index is past the new list. The selector value
+            // is index + 1; for example, 5 hairs and index 7 give index 4 and selector 5. An empty
+            // list gives index -1 and selector 0.
             __instance.m_hairStyleSelector.MaxLimit = targetList.Count;
 
             if (__instance.m_hairStyleIndex >= __instance.m_hairStyleSelector.MaxLimit)
@@ -56,6 +61,8 @@ namespace Outerward
             RaceData race = ModdedCharacterVisualData.GetRace(newRace);
 
             // get the correct array depending on the race
+            // Same rule as RefreshHairIndex, with the race's hair colour materials and the vanilla
+            // HairMaterials as the fallback.
             Material[] targetArray = race.GetParts<Material>(RaceData.BodyPart.HairColor, __instance.m_gender)?.ToArray() ?? CharacterManager.m_characterVisualsPresets.HairMaterials;
 
             // refresh hair color index depending on race
@@ -142,7 +149,8 @@ namespace Outerward
             // have a name.
             int racesCount = CharacterManager.CharacterVisualsPresets.GetTotalRaces();
 
-            // add races count and a custom name for it. Use our new race data.
+            // add races count and a custom name for it
+            // Use our new race data.
             __instance.m_skinSelector.m_stringSelector.m_content = ModdedCharacterVisualData.modRaces.Keys.ToArray();
             __instance.m_skinSelector.MaxLimit = racesCount;
         }
@@ -214,8 +222,9 @@ namespace Outerward
                 {
                     list.Add(LegacyChestData.InheritLegacy(__instance.m_legacy.LegacyChestSave.LegacyChestList[i]));
                     // This runs after SkinIndex was copied from the panel, so an inherited chest
-                    // storing item 4000220 overrides the chosen skin index with -999 (force default
-                    // skin). SkinIndex -999 is also the lowest value GetNormalized keeps.
+                    // storing item 4000220 overrides the chosen skin index with -999.
+                    // SkinIndex -999 is also the lowest value GetNormalized keeps.
+                    // force default skin
                     if (list[list.Count - 1].StoredItemID == 4000220)
                         characterSave.PSave.VisualData.SkinIndex = -999; 
                 }

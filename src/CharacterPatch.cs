@@ -44,6 +44,7 @@ namespace Outerward
         public static System.Collections.Generic.IEnumerable<CodeInstruction> LoadCharSave_Transpiler(System.Collections.Generic.IEnumerable<CodeInstruction> instructions)
         {
             // make the character save data load use a modified data wrapper
+            // Replace any call to construct a copy of visual data with one that copies modded data.
             var nonmodifiedConstructor = AccessTools.Constructor(typeof(CharacterVisualData), new Type[] { typeof(CharacterVisualData) });
             foreach (var instruction in instructions)
             {

@@ -17,6 +17,8 @@ namespace Outerward
         {
             // We want specifically modded visual data if we have it, so we can preserve the RaceGUID.
             ModdedCharacterVisualData savevisual;
+            // Modded data is copied with the modded copy constructor, which keeps RaceGUID; any
+            // other data is converted from vanilla.
             if (_char.VisualData.GetType() == typeof(ModdedCharacterVisualData))
                 savevisual = new ModdedCharacterVisualData(_char.VisualData as ModdedCharacterVisualData);
             else

@@ -20,6 +20,10 @@ namespace Outerward
         public int raceGUID;
         public Character.Gender gender;
 
+        /// <summary>
+        /// Fields are written in this fixed order, each followed by ';'. Gender 1, style 3, colour
+        /// 2, skin -1, face 0 and guid 0 give "1;3;2;-1;0;0;".
+        /// </summary>
         public override string ToString()
         {
             // Since this will never be constructed for vanilla races, we can mutate these values.
@@ -51,9 +55,10 @@ namespace Outerward
         // Just get the values we need with normalized values
         public static RaceInfo GetNormalized(this CharacterVisualData __instance)
         {
-            // Clamping keeps each index in a fixed range: style 0–14, colour 0–10, skin -999–2,
-            // face 0–1. A style of 20 becomes 14 and a face of 3 becomes 1, while a skin index of
-            // -1 passes through unchanged. raceGUID is not set here and stays 0.
+            // Clamping keeps each index in a fixed range. A style of 20 becomes 14 and a face of 3
+            // becomes 1, while a skin index of -1 passes through unchanged.
+            // Each index is clamped: style 0–14, colour 0–10, skin -999–2, face 0–1. For example,
+            // HairStyleIndex 20 becomes 14. raceGUID is not set here and stays 0.
             RaceInfo info = new()
             {
                 hairStyle = Mathf.Clamp(__instance.HairStyleIndex, 0, 14),
@@ -75,6 +80,7 @@ namespace Outerward
         public static bool ToNetworkData(CharacterVisualData __instance, ref string __result)
         {
             // Data without the -1 skin marker falls through to the original serialisation.
+            // Non-modded data runs the vanilla ToNetworkData unchanged.
             if (!__instance.isModded())
                 return true;
 

@@ -11,6 +11,7 @@ namespace Outerward
     {
         public static int GetTotalRaces(this CharacterVisualsPresets __instance)
         {
+            // The presets instance is unused; the count is RacesByIndex's size.
             return ModdedCharacterVisualData.RacesByIndex.Count;
         }
     }

@@ -68,7 +68,8 @@ namespace Outerward
         public static void LoadCharacterCreationHair(this CharacterVisuals __instance, string raceId, int _gender, int _hairStyleIndex, int _hairColorIndex)
         {
             // The cache key holds gender, race id and style but no colour. For example, gender 1
-            // and style 3 give "previewVisualHair_1_<raceId>_3".
+            // and style 3 give "previewVisualHair_1_<raceId>_3", and a cached hair is only
+            // recoloured.
             // The key leaves out the colour index, so one cached hair object serves every colour,
             // and the colour is reapplied on each cached hit.
             string hairId = string.Format("previewVisualHair_{0}_{1}_{2}", _gender, raceId, _hairStyleIndex);
@@ -77,6 +78,7 @@ namespace Outerward
             // Get the default hair visual.
             if (race == null)
             {
+                // An unknown race id falls back to the vanilla preview loader with the same indexes.
                 // Without race data the vanilla overload is used, and nothing is cached under the
                 // race key.
                 __instance.LoadCharacterCreationHair(_hairStyleIndex, _hairColorIndex);
@@ -89,6 +91,7 @@ namespace Outerward
                 {
                     __instance.m_armorVisualPreview[hairId].gameObject.SetActive(true);
                 }
+                // Style index 0 keeps its own material; no colour is applied to it.
                 // Style index 0 keeps the prefab's own material; any other style gets the race
                 // colour material for the requested index.
                 if (_hairStyleIndex != 0)
@@ -101,8 +104,9 @@ namespace Outerward
             {
                 // On first use of this key, the race's hair prefab is instantiated, stored as the
                 // default hair visuals, coloured, finalised and cached, so later calls with the
-                // same key take the branch above. The VisualPresets getter patch only fills
-                // m_visualsPresets and m_skinMat while UseDefaultVisuals is true.
+                // same key take the branch above.
+                // GetVisualPresets below only fills m_visualsPresets and m_skinMat while
+                // UseDefaultVisuals is true.
                 __instance.UseDefaultVisuals = true;
                 Transform transform = __instance.InstantiateVisuals(race.GetPart(RaceData.BodyPart.Hair, _gender, _hairStyleIndex).transform, null);
 
@@ -119,18 +123,23 @@ namespace Outerward
                        __instance.DefaultHairVisuals.Renderer.material = material;
                 }
                 __instance.FinalizeSkinnedRenderer(__instance.DefaultHairVisuals.Renderer);
+                // Cached under the key, so picking this combination again reactivates it instead
+                // of instantiating it again.
                 __instance.m_armorVisualPreview.Add(hairId, __instance.DefaultHairVisuals);
             }
         }
 
         public static void LoadCharacterCreationHead(this CharacterVisuals __instance, string raceId, int _gender, int _headVariationIndex)
         {
+            // The head key holds gender, race id and head index, one cached instance for each
+            // combination.
             // Head keys include the variation index, so each head variant is instantiated once and
             // afterwards only reactivated.
             string headId = string.Format("previewVisualHead_{0}_{1}_{2}", _gender, raceId, _headVariationIndex);
 
             RaceData race = ModdedCharacterVisualData.GetRace(raceId);
             // Get the default head visual.
+            // An unknown race id falls back to the vanilla head preview loader.
             if (race == null)
             {
                 __instance.LoadCharacterCreationHead(0, _gender, _headVariationIndex);

@@ -67,7 +67,8 @@ namespace Outerward
 
         /// <summary>
         /// Replaces each material whose name contains "_skin" with a copy of the race's gendered
-        /// skin material; the ApplySkinMaterial prefix hands its work to this method.
+        /// skin material. When the race data is missing, the original runs instead.
+        /// The ApplySkinMaterial prefix hands its work to this method.
         /// Returns true when at least one "_skin" material was replaced, or when the race is
         /// unknown and nothing changed. Returns false for non-modded data or when no "_skin" slot
         /// exists.
@@ -84,6 +85,8 @@ namespace Outerward
                 Material[] mats = renderer.sharedMaterials;
                 Material skin = race.GetRaceMaterial(modVisualData.Gender);
                 // Each call gets its own copy, so renaming it does not touch the race's material.
+                // Working on a copy keeps the renaming below from altering the race's shared
+                // material.
                 if (skin != null) skin = new Material(skin);
                 // Unlike RemoveSkin there is no break, so every "_skin" slot gets the same copied
                 // material.
@@ -93,9 +96,11 @@ namespace Outerward
                     if (mats[i].name.Contains("_skin"))
                     {
                         flag = true;
-                        // The slot's old name is kept so later "_skin" name checks (HasSkinMaterial
-                        // and later calls) still find this material. All matching slots share the
-                        // one copy, which ends up named after the last match.
+                        // The slot's old name is kept so later "_skin" name checks still find this
+                        // material.
+                        // The copy takes the slot's old name, so it still contains "_skin" and is
+                        // found again by HasSkinMaterial and by later calls. All matching slots
+                        // share the one copy, which ends up named after the last match.
                         skin.name = mats[i].name;
                         mats[i] = skin;
                     }

@@ -22,14 +22,18 @@ namespace Outerward
         /// m_visualsPresets is null and UseDefaultVisuals is set, so the skin chosen on that first
         /// read stays for the life of the object. Otherwise the stored field is returned as is,
         /// which may be null.
+        /// Always returns m_visualsPresets and only fills it when it is null and UseDefaultVisuals
+        /// is set. Modded data with an unknown race leaves m_skinMat unchanged.
         /// </summary>
         [HarmonyPatch(nameof(CharacterVisuals.VisualPresets), MethodType.Getter)]
         [HarmonyPrefix]
         public static bool GetVisualPresets(CharacterVisuals __instance, ref CharacterVisualsPresets __result)
         {
+            // If visual presets is null and we use default body,
             if (__instance.m_visualsPresets == null && __instance.UseDefaultVisuals)
             {
                 __instance.m_visualsPresets = CharacterManager.CharacterVisualsPresets;
+                // m_skinMat Set to our new skin.
 
                 ModdedCharacterVisualData modVisuals = __instance.VisualData as ModdedCharacterVisualData;
                 if (modVisuals != null)
@@ -56,6 +60,8 @@ namespace Outerward
         /// <summary>
         /// Loads the race head for the gender and head variation in place of the vanilla default
         /// head. It then hides the previous Head object and points Head at the new one.
+        /// Falls back to the original when the race is unknown, when no default head should load,
+        /// or when instantiation gives nothing.
         /// </summary>
         [HarmonyPatch(nameof(CharacterVisuals.LoadDefaultHead))]
         [HarmonyPrefix]
@@ -76,6 +82,7 @@ namespace Outerward
                 if (isValidRace || !__instance.ShouldLoadDefaultHead())
                     return isValidRace;
 
+                // Edits.
                 Transform transform = __instance.InstantiateVisuals(race.GetPart(RaceData.BodyPart.Head, modData.Gender, modData.HeadVariationIndex).transform, null);
                 // If instantiation yields nothing, execution reaches the final return true and the
                 // vanilla head is loaded instead.
@@ -87,6 +94,7 @@ namespace Outerward
                     __instance.DefaultHeadVisuals.ApplyToCharacterVisuals(__instance);
                     __instance.DefaultHeadVisuals.gameObject.SetActive(true);
                     __instance.FinalizeSkinnedRenderer(__instance.DefaultHeadVisuals.Renderer);
+                    // The previous head is hidden before Head points to the new one.
                     if (__instance.Head)
                         __instance.Head.gameObject.SetActive(false);
                     __instance.Head = __instance.m_defaultHeadVisuals.transform;
@@ -113,6 +121,7 @@ namespace Outerward
 
                 // invalid race (dont want to fuck anything up)
                 bool isValidRace = (race == null);
+                // Same fallbacks as LoadDefaultHead, with ShouldLoadDefaultArmor as the gate.
                 if (isValidRace || !__instance.ShouldLoadDefaultArmor())
                     return isValidRace;
 
@@ -126,6 +135,7 @@ namespace Outerward
                     __instance.DefaultBodyVisuals.gameObject.SetActive(true);
                     // The race skin is applied only when the race asks for it, and this call goes
                     // through the ApplySkinMaterial patch below.
+                    // This line not being patched caused us to not be able to recolor body/skin...
                     if (race.UseRaceMaterial)
                         __instance.ApplySkinMaterial(__instance.DefaultBodyVisuals.Renderer);
                     __instance.FinalizeSkinnedRenderer(__instance.DefaultBodyVisuals.Renderer);
@@ -154,6 +164,7 @@ namespace Outerward
 
                 // invalid race (dont want to fuck anything up)
                 bool isValidRace = (race == null);
+                // Same fallbacks as LoadDefaultHead, with ShouldLoadDefaultBoots as the gate.
                 if (isValidRace || !__instance.ShouldLoadDefaultBoots())
                     return isValidRace;
 
@@ -178,11 +189,14 @@ namespace Outerward
         /// <summary>
         /// Shows and hides the default head, body and feet for race characters, returning true only
         /// when there is no race, so that the vanilla code runs.
+        /// Replaces the original for modded data with a known race. On deactivation, each Force
+        /// flag keeps that default visual shown.
         /// </summary>
         [HarmonyPatch(nameof(CharacterVisuals.ActivateDefaultVisuals))]
         [HarmonyPrefix]
         public static bool ActivateDefaultVisuals(CharacterVisuals __instance, EquipmentSlot.EquipmentSlotIDs _slotID, bool _activate)
         {
+            // If we loaded a different default visual, we should not use the default.
             RaceData race = null;
             ModdedCharacterVisualData modData = __instance.VisualData as ModdedCharacterVisualData;
             if (modData != null)
@@ -200,6 +214,8 @@ namespace Outerward
                         if (__instance.DefaultHelmVisuals == null)
                         {
                             __instance.LoadDefaultHelm();
+                            // Bounds slots are 1 for the helmet, 2 for the chest and 3 for
+                            // the feet.
                             // Slot 1 records the helm's bounds only if a helm was actually loaded;
                             // the body and feet branches below store theirs in slots 2 and 3.
                             if (__instance.DefaultHelmVisuals)
@@ -272,8 +288,8 @@ namespace Outerward
         [HarmonyPrefix]
         public static void InitDefaultVisuals(CharacterVisuals __instance)
         {
-            // if using default (important to not use custom model) or the character visual is still vanilla.
-            // Required to do this so the character is adequately marked as a different race.
+            // if using default (important to not use custom model) or the character visual is still vanilla
+            // Required to do this so the character is adequately marked as a different race
             if (__instance.UseDefaultVisuals)
                 __instance.m_character.VisualData = new ModdedCharacterVisualData(__instance.m_character.VisualData);
             else if (__instance.m_character.VisualData.GetType() == typeof(ModdedCharacterVisualData))
