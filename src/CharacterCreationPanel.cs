@@ -20,7 +20,7 @@ namespace Outerward
     {
         /// <summary>
         /// Resizes the hair-style selector to the hair list for the current race and gender, or to
-        /// the vanilla list when GetParts returns null, then pulls an out-of-range index back to
+        /// the vanilla list when the race is unknown or GetParts returns null, then pulls an out-of-range index back to
         /// the last valid one. Example: with 6 styles and index 8, MaxLimit becomes 6, the index
         /// becomes 5 and the selector is set to 6, one above the zero-based index. An empty list
         /// gives index -1 and selector value 0.
@@ -35,7 +35,7 @@ namespace Outerward
             // get the correct list depending on the race
             // When the race gives no hair list for this gender, the vanilla preset hairs set the
             // limit.
-            var targetList = race.GetParts(RaceData.BodyPart.Hair, __instance.m_gender) ?? CharacterManager.m_characterVisualsPresets.Hairs.ToList();
+            var targetList = race?.GetParts(RaceData.BodyPart.Hair, __instance.m_gender) ?? CharacterManager.m_characterVisualsPresets.Hairs.ToList();
 
             // refresh hair index depending on race
             // Clamp to the last entry when the old index is past the new list. The selector value
@@ -63,7 +63,7 @@ namespace Outerward
             // get the correct array depending on the race
             // Same rule as RefreshHairIndex, with the race's hair colour materials and the vanilla
             // HairMaterials as the fallback.
-            Material[] targetArray = race.GetParts<Material>(RaceData.BodyPart.HairColor, __instance.m_gender)?.ToArray() ?? CharacterManager.m_characterVisualsPresets.HairMaterials;
+            Material[] targetArray = race?.GetParts<Material>(RaceData.BodyPart.HairColor, __instance.m_gender)?.ToArray() ?? CharacterManager.m_characterVisualsPresets.HairMaterials;
 
             // refresh hair color index depending on race
             __instance.m_hairColorSelector.MaxLimit = targetArray.Length;
@@ -126,7 +126,7 @@ namespace Outerward
             RaceData race = ModdedCharacterVisualData.GetRace(newRace);
 
             // get the correct list depending on the race
-            var targetList = race.GetParts(RaceData.BodyPart.Head, __instance.m_gender) ?? CharacterManager.m_characterVisualsPresets.MHeadsBlack.ToList();
+            var targetList = race?.GetParts(RaceData.BodyPart.Head, __instance.m_gender) ?? CharacterManager.m_characterVisualsPresets.MHeadsBlack.ToList();
 
             // refresh head index depending on race
             __instance.m_faceSelector.MaxLimit = targetList.Count;

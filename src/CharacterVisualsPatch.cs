@@ -36,9 +36,9 @@ namespace Outerward
 
         public static void ApplySkinMaterial(this CharacterVisuals __instance, EquipmentSlot.EquipmentSlotIDs slot, SkinnedMeshRenderer renderer)
         {
-            // Only modded data uses the race's Force flags. Other data goes to the renderer
-            // overload, which the ApplySkinMaterial prefix below handles.
-            if (__instance.VisualData is ModdedCharacterVisualData modVisualData)
+            // Only modded data with a known race uses the race's Force flags. Other data goes to
+            // the renderer overload, which the ApplySkinMaterial prefix below handles.
+            if (__instance.VisualData is ModdedCharacterVisualData modVisualData && ModdedCharacterVisualData.GetRace(modVisualData.RaceGUID) != null)
             {
                 RaceData race = ModdedCharacterVisualData.GetRace(modVisualData.RaceGUID);
                 // For modded data, slots other than Chest and Foot are left untouched.

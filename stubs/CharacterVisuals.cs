@@ -72,7 +72,7 @@ public class CharacterVisuals : Component
         string key = string.Format("previewVisualHead_{0}_{1}_{2}", _gender, _skinIndex, _headVariationIndex);
         if (!m_armorVisualPreview.ContainsKey(key))
         {
-            DefaultHeadVisuals = LoadPart(VisualPresets.GetHeads(_skinIndex, (Character.Gender)_gender)[_headVariationIndex]);
+            DefaultHeadVisuals = LoadPart(CharacterManager.CharacterVisualsPresets.GetHeads(_skinIndex, (Character.Gender)_gender)[_headVariationIndex]);
             m_armorVisualPreview.Add(key, DefaultHeadVisuals);
         }
         m_armorVisualPreview[key].gameObject.SetActive(true);
@@ -83,12 +83,12 @@ public class CharacterVisuals : Component
         string key = string.Format("previewVisualHair_{0}", _hairStyleIndex);
         if (!m_armorVisualPreview.ContainsKey(key))
         {
-            DefaultHairVisuals = LoadPart(VisualPresets.Hairs[_hairStyleIndex]);
+            DefaultHairVisuals = LoadPart(CharacterManager.CharacterVisualsPresets.Hairs[_hairStyleIndex]);
             m_armorVisualPreview.Add(key, DefaultHairVisuals);
         }
         m_armorVisualPreview[key].gameObject.SetActive(true);
         if (_hairStyleIndex != 0)
-            m_armorVisualPreview[key].Renderer.material = VisualPresets.HairMaterials[_hairColorIndex];
+            m_armorVisualPreview[key].Renderer.material = CharacterManager.CharacterVisualsPresets.HairMaterials[_hairColorIndex];
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
