@@ -177,7 +177,6 @@ namespace Outerward
         /// Hooked on both skin and gender changes, because either one changes which hair and colour
         /// lists apply.
         /// </summary>
-        [HarmonyPatch(nameof(CharacterCreationPanel.OnSkinChanged))]
         [HarmonyPatch(nameof(CharacterCreationPanel.OnSexeChanged))]
         [HarmonyPostfix]
         public static void OnCharChanged(CharacterCreationPanel __instance, int _index)
@@ -185,6 +184,14 @@ namespace Outerward
             // when we switch models or skin type, reset hair index.
             __instance.RefreshHairIndex();
             __instance.RefreshHairColorIndex();
+        }
+
+        // Harmony keeps one target per patch method, so the skin change gets its own postfix.
+        [HarmonyPatch(nameof(CharacterCreationPanel.OnSkinChanged))]
+        [HarmonyPostfix]
+        public static void OnSkinChanged(CharacterCreationPanel __instance, int _index)
+        {
+            OnCharChanged(__instance, _index);
         }
 
         /// <summary>
