@@ -125,8 +125,6 @@ namespace UnityEngine
 
         public void SetInt(string _name, int _value) => m_ints[_name] = _value;
 
-        public int GetInt(string _name) => m_ints.TryGetValue(_name, out int value) ? value : 0;
-
         public void DisableKeyword(string _keyword) => m_disabledKeywords.Add(_keyword);
     }
 
