@@ -71,7 +71,8 @@ namespace Outerward
         /// The ApplySkinMaterial prefix hands its work to this method.
         /// Returns true when at least one "_skin" material was replaced, or when the race is
         /// unknown and nothing changed. Returns false for non-modded data or when no "_skin" slot
-        /// exists.
+        /// exists. It also returns false, leaving the slots as they are, when the race has no skin
+        /// material for the gender.
         /// </summary>
         public static bool ApplyDefaultSkins(this CharacterVisuals __instance, SkinnedMeshRenderer renderer)
         {
@@ -88,6 +89,7 @@ namespace Outerward
                 // Working on a copy keeps the renaming below from altering the race's shared
                 // material.
                 if (skin != null) skin = new Material(skin);
+                else return flag;
                 // Unlike RemoveSkin there is no break, so every "_skin" slot gets the same copied
                 // material.
                 for (int i = 0; i < mats.Length; i++)

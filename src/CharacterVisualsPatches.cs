@@ -240,7 +240,8 @@ namespace Outerward
                         if (__instance.DefaultBodyVisuals == null)
                         {
                             __instance.LoadDefaultBody();
-                            __instance.m_visualsSkinnedMeshCenterSize[2] = __instance.DefaultBodyVisuals.GetComponent<SkinnedMeshRenderer>().localBounds;
+                            if (__instance.DefaultBodyVisuals)
+                                __instance.m_visualsSkinnedMeshCenterSize[2] = __instance.DefaultBodyVisuals.GetComponent<SkinnedMeshRenderer>().localBounds;
                         }
                         else
                         {
@@ -258,7 +259,8 @@ namespace Outerward
                         if (__instance.DefaultFootVisuals == null)
                         {
                             __instance.LoadDefaultBoots();
-                            __instance.m_visualsSkinnedMeshCenterSize[3] = __instance.DefaultFootVisuals.GetComponent<SkinnedMeshRenderer>().localBounds;
+                            if (__instance.DefaultFootVisuals)
+                                __instance.m_visualsSkinnedMeshCenterSize[3] = __instance.DefaultFootVisuals.GetComponent<SkinnedMeshRenderer>().localBounds;
                         }
                         else
                         {

@@ -152,6 +152,31 @@ public class PluginTests
     }
 
     [Fact]
+    public void RaceWithoutSkinOrDefaultArmor_KeepsTheSlotsAndLoadsNothing()
+    {
+        Program.Start("Lizard");
+        if (ModdedCharacterVisualData.GetRace("Plain") == null)
+        {
+            RaceData plain = new RaceData { RaceGUID = "Plain", UseRaceMaterial = true };
+            plain.Parts[(RaceData.BodyPart.Head, Character.Gender.Female)] = new() { Program.Part("PlainHead", "head_skin") };
+            plain.Parts[(RaceData.BodyPart.Body, Character.Gender.Female)] = new() { Program.Part("PlainBody", "body_skin") };
+            plain.Parts[(RaceData.BodyPart.Feet, Character.Gender.Female)] = new() { Program.Part("PlainFeet", "feet_skin") };
+            ModdedCharacterVisualData.AddRace(plain);
+        }
+
+        CharacterVisuals visuals = InGame("Plain");
+        Assert.Equal("body_skin", visuals.DefaultBodyVisuals.Renderer.sharedMaterials[0].name);
+
+        visuals.UseDefaultVisuals = false;
+        visuals.DefaultBodyVisuals = null;
+        visuals.DefaultFootVisuals = null;
+        visuals.ActivateDefaultVisuals(EquipmentSlot.EquipmentSlotIDs.Chest, true);
+        visuals.ActivateDefaultVisuals(EquipmentSlot.EquipmentSlotIDs.Foot, true);
+        Assert.Null(visuals.DefaultBodyVisuals);
+        Assert.Null(visuals.DefaultFootVisuals);
+    }
+
+    [Fact]
     public void UnknownRace_TakesTheVanillaPaths()
     {
         CharacterCreationPanel panel = Panel("Bogus", 0, 5, 9, 9);
