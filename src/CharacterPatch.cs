@@ -3,13 +3,10 @@
  * visual data before the game's LoadCharSave runs. A transpiler then rewrites the same method so
  * that the visual-data copy it constructs is built with the modded class.
  */
-using BepInEx;
 using HarmonyLib;
 using System;
 using System.Collections.Generic;
-using System.Xml.Serialization;
-using UnityEngine;
-using static Outerward.OuterwardPlugin;
+using System.Reflection.Emit;
 
 namespace Outerward
 {
@@ -41,7 +38,7 @@ namespace Outerward
         /// </summary>
         [HarmonyPatch(nameof(Character.LoadCharSave))]
         [HarmonyTranspiler]
-        public static System.Collections.Generic.IEnumerable<CodeInstruction> LoadCharSave_Transpiler(System.Collections.Generic.IEnumerable<CodeInstruction> instructions)
+        public static IEnumerable<CodeInstruction> LoadCharSave_Transpiler(IEnumerable<CodeInstruction> instructions)
         {
             // make the character save data load use a modified data wrapper
             // Replace any call to construct a copy of visual data with one that copies modded data.
@@ -51,7 +48,7 @@ namespace Outerward
                 // Only the first newobj of the vanilla copy constructor is given the modded
                 // constructor with the same signature. The loop stops there, so any later calls
                 // keep the vanilla type.
-                if (instruction.opcode == System.Reflection.Emit.OpCodes.Newobj && Equals(nonmodifiedConstructor, instruction.operand))
+                if (instruction.opcode == OpCodes.Newobj && Equals(nonmodifiedConstructor, instruction.operand))
                 {
                     instruction.operand = AccessTools.Constructor(typeof(ModdedCharacterVisualData), new Type[] { typeof(CharacterVisualData) });
                     break;
