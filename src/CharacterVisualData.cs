@@ -49,7 +49,7 @@ namespace Outerward
         public static bool isModded(this CharacterVisualData __instance)
         {
             // default is -1 for my mod.
-            return (__instance.SkinIndex == -1);
+            return __instance.SkinIndex == -1;
         }
 
         // Just get the values we need with normalized values
