@@ -76,7 +76,7 @@ namespace Outerward
         /// </summary>
         public static bool ApplyDefaultSkins(this CharacterVisuals __instance, SkinnedMeshRenderer renderer)
         {
-            bool flag = false;
+            bool replaced = false;
             if (__instance.VisualData is ModdedCharacterVisualData modVisualData)
             {
                 RaceData race = ModdedCharacterVisualData.GetRace(modVisualData.RaceGUID);
@@ -89,7 +89,7 @@ namespace Outerward
                 // Working on a copy keeps the renaming below from altering the race's shared
                 // material.
                 if (skin != null) skin = new Material(skin);
-                else return flag;
+                else return replaced;
                 // Unlike RemoveSkin there is no break, so every "_skin" slot gets the same copied
                 // material.
                 for (int i = 0; i < mats.Length; i++)
@@ -97,7 +97,7 @@ namespace Outerward
                     // if it has the skin part it should be the right mesh renderer
                     if (mats[i].name.Contains("_skin"))
                     {
-                        flag = true;
+                        replaced = true;
                         // The slot's old name is kept so later "_skin" name checks still find this
                         // material.
                         // The copy takes the slot's old name, so it still contains "_skin" and is
@@ -111,7 +111,7 @@ namespace Outerward
                 // must be assigned back for the swap to take effect.
                 renderer.sharedMaterials = mats;
             }
-            return flag;
+            return replaced;
         }
     }
 
